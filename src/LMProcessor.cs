@@ -96,8 +96,8 @@ namespace LMGui
 		public double F(FunctionCoeffs p, double x)
 		{
 			// For x equal to X0 the sigmoid term is A/2, and for large B*(x-X0) it approaches A;
-			// Math.Exp overflows to infinity there and the quotient becomes NaN.
-			return p.Y0 + p.C * x + p.A * (Math.Exp(p.B*(x-p.X0)) / (1 + Math.Exp(p.B*(x-p.X0))));
+			// it is taken as 1/(1+e^-t), which stays finite where e^t would overflow.
+			return p.Y0 + p.C * x + p.A * (1 / (1 + Math.Exp(-p.B*(x-p.X0))));
 		}
 		//-----------------------------------------------------------------------
 		// The error function (vector):
@@ -137,13 +137,14 @@ namespace LMGui
 				// derivative of f from c
 				jac[i, 1] = -Data[i].X;
 				// derivative of f from a
-				jac[i, 2] = -(Math.Exp(p.B*(Data[i].X-p.X0)) / (1 + Math.Exp(p.B*(Data[i].X-p.X0))));
+				jac[i, 2] = -(1 / (1 + Math.Exp(-p.B*(Data[i].X-p.X0))));
+				// e^t/(1+e^t)^2 is even in t, so the next two take it at -|t|, where e^ cannot overflow.
 				// derivative of f from b
-				jac[i, 3] = -p.A * (((Data[i].X - p.X0)*Math.Exp(p.B*(Data[i].X-p.X0)))/
-				                    (Math.Pow((1 + Math.Exp(p.B*(Data[i].X-p.X0))),2)));
+				jac[i, 3] = -p.A * (((Data[i].X - p.X0)*Math.Exp(-Math.Abs(p.B*(Data[i].X-p.X0))))/
+				                    (Math.Pow((1 + Math.Exp(-Math.Abs(p.B*(Data[i].X-p.X0)))),2)));
 				// derivative of f from x0
-				jac[i, 4] = p.A * ((p.B*Math.Exp(p.B*(Data[i].X-p.X0)))/
-				                   (Math.Pow((1 + Math.Exp(p.B*(Data[i].X-p.X0))),2)));
+				jac[i, 4] = p.A * ((p.B*Math.Exp(-Math.Abs(p.B*(Data[i].X-p.X0))))/
+				                   (Math.Pow((1 + Math.Exp(-Math.Abs(p.B*(Data[i].X-p.X0)))),2)));
 			}
 		}
 		//-----------------------------------------------------------------------

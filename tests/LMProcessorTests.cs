@@ -32,10 +32,12 @@ public class LMProcessorTests
 	}
 
 	[Fact]
-	public void FAtX0AddsHalfOfA()
+	public void FAddsHalfOfAAtX0AndAllOfAFarAbove()
 	{
 		LMProcessor.FunctionCoeffs p = new LMProcessor.FunctionCoeffs { Y0 = 1, C = 2, A = 6, B = 5, X0 = 3 };
 		Assert.Equal(1 + 2 * 3 + 6 / 2.0, new LMProcessor().F(p, 3), 12);
+		// B*(x-X0) is past where e^ overflows.
+		Assert.Equal(1 + 2 * 1000 + 6, new LMProcessor().F(p, 1000), 9);
 	}
 
 	[Fact]
@@ -44,14 +46,17 @@ public class LMProcessorTests
 		Assert.Throws<ArgumentNullException>(() => new LMProcessor().Calculate(null, LMProcessor.Method.V));
 	}
 
-	[Fact]
-	public void JacobianAgreesWithFiniteDifferencesOfFvec()
+	// B = 300 takes B*(x-X0) past where e^ overflows.
+	[Theory]
+	[InlineData(0.7)]
+	[InlineData(300)]
+	public void JacobianAgreesWithFiniteDifferencesOfFvec(double b)
 	{
 		LMProcessor lm = new LMProcessor();
 		LMProcessor.Pt[] points = Line();
 		lm.Calculate(points, LMProcessor.Method.VJ);
 		int m = points.Length;
-		double[] w = { 0.5, -1.5, 4, 0.7, 2.5 };
+		double[] w = { 0.5, -1.5, 4, b, 2.5 };
 		double[] fi = new double[m], up = new double[m], down = new double[m];
 		double[,] jac = new double[m, 5];
 		lm.function1_jac(w, fi, jac, null);
