@@ -192,22 +192,22 @@ namespace LMGui
 			p.X0 = x[4];
 
 			double[]
-				a = new double[Data.Length],
-				b = new double[Data.Length];
+				measured = new double[Data.Length],
+				fitted = new double[Data.Length];
 			
 			Pt[] points = new Pt[Data.Length];
 
 			for(int i = 0; i < Data.Length; i++)
 			{
-				a[i] = Data[i].Y;
-				b[i] = F(p, Data[i].X);
+				measured[i] = Data[i].Y;
+				fitted[i] = F(p, Data[i].X);
 				
 				points[i].X = Data[i].X;
-				points[i].Y = b[i];
+				points[i].Y = fitted[i];
 			}
 
 			// R compares the measured Y values with the fitted Y values at the same X values.
-			double r = alglib.pearsoncorrelation(a, b, Data.Length);
+			double r = alglib.pearsoncorrelation(measured, fitted, Data.Length);
 
 			// RetCode is the optimiser's termination type, passed through unchanged.
 			return new Result(rep.terminationtype, p, points, r);
